@@ -1,0 +1,126 @@
+using Android.Content;
+using Android.Graphics;
+using Android.Views;
+using ZerOSMobile.Droid.Renderer;
+using ZerOSMobile.Views;
+using Xamarin.Forms.Platform.Android;
+using Xamarin.Forms;
+using ZerOSMobile.Items;
+using System.ComponentModel;
+using Xamarin.Essentials;
+
+namespace ZerOSMobile.Droid.Renderer
+{
+    public class RemoteViewRenderer : ViewRenderer<RemoteView, RemoteView_Android>
+    {
+        RemoteView_Android mView;
+        RemoteView mRemoteView;
+        public RemoteViewRenderer(Context context) : base(context)
+        {
+
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            mRemoteView.GFXCommand = null;
+            mView?.CleanUp();
+            mView = null;
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<RemoteView> e)
+        {
+            base.OnElementChanged(e);
+            if (Control == null)
+            {
+                mRemoteView = e.NewElement;
+                mView = new RemoteView_Android(Context, mRemoteView);
+                SetNativeControl(mView);
+            }
+            if (e.OldElement != null)
+            {
+                mRemoteView.PropertyChanged -= MRemoteView_PropertyChanged;
+                mRemoteView.GFXCommand = null;
+                mView?.CleanUp();
+                mView = null;
+            }
+            if (e.NewElement != null)
+            {
+                mRemoteView.PropertyChanged += MRemoteView_PropertyChanged;
+                mRemoteView.GFXCommand = new Command(delegate (object id)
+                {
+                    GFXBase gfxBase = (GFXBase)id;
+                    if (gfxBase.CookieType == "DGfx")
+                    {
+                        switch (gfxBase.GFXType)
+                        {
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXWaitForGFX:
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXMultiPackets:
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXTMPacket:
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXFillRect:
+                                mView.FillRectangle((GFXFillRectangle)id);
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXFillRectRGB:
+                                mView.FillRectangle((GFXFillRectangleRGB)id);
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXDrawLine:
+                                mView.DrawLine((GFXDrawLine)id);
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXDrawPixel:
+                                mView.SetPixel((GFXSetPixel)id);
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXOutputText:
+                                mView.OutputText((GFXOutputTextBuiltInFont)id);
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXOutputTextByFontID:
+                                mView.OutputTextByFontID((GFXOutputText)id);
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXEnd:
+                                mView.GFXEndPaint();
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXOutputBitmapByID:
+                                mView.OutputBitmapByID((GFXOutputBitmapByID)id);
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXOutputScalledBitmapByID:
+                                mView.OutputBitmapByID((GFXOutputScaledBitmapByID)id);
+                                break;
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXSetPaletteEntry:
+                                mView.SetPaletteEntry((GFXSetPaletteEntry)id);
+                                break;
+                        }//Switch
+                    }
+                    else
+                    {
+                        switch (gfxBase.CookieType)
+                        {
+                            case "FntU":
+                                mView.UploadFont((GFXFontUpload)id);
+                                break;
+                            case "BmpU":
+                                mView.UploadImageBitmap((GFXUploadImageBitmap)id);
+                                break;
+                            case "ImgU":
+                                mView.UploadImageBitmap((GFXUploadImage)id);
+                                break;
+                            case "ImgC":
+                                mView.CreateImageType((GFXImageCreateType)id);
+                                break;
+                        }
+                    }
+                });
+            }
+        }
+
+        void MRemoteView_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var remoteView = (RemoteView)sender;
+            if (e.PropertyName == RemoteView.ResolutionScaleFactorProperty.PropertyName && mView != null)
+            {
+                mView.ResolutionScaleFactor = remoteView.ResolutionScaleFactor;
+            }
+        }
+    }
+}
