@@ -705,8 +705,8 @@ namespace ZerOSMobile
                                 }
                                 if (GFXCommand != null)
                                 {
-                                    GFXCommand.Execute(new GFXOutputTextBuiltInFont((int)gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 2],
-                                        (int)gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 3],
+                                    GFXCommand.Execute(new GFXOutputTextBuiltInFont((uint)gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 2],
+                                        (byte)gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 3],
                                         PacketManager.NetworkToHostOrderUInt16(gfxPacket.RawData, gfxPacket.CurrentOperationIndex + 4),
                                         PacketManager.NetworkToHostOrderUInt16(gfxPacket.RawData, gfxPacket.CurrentOperationIndex + 6),
                                         PacketManager.NetworkToHostOrderUInt16(gfxPacket.RawData, gfxPacket.CurrentOperationIndex + 8),

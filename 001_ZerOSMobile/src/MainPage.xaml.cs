@@ -2,7 +2,7 @@ namespace ZerOSMobile
 {
     using System;
     using Comms;
-    using Comms.Protocol;
+    using static Comms.Protocol;
     using Items;
     using Xamarin.Forms;
     

@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZerOSMobile.Comms.Protocol;
+using static ZerOSMobile.Comms.Protocol;
 using ZerOSMobile.Items;
 
 namespace ZerOSMobile

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZerOSMobile.Comms;
-using ZerOSMobile.View;
+using ZerOSMobile.Views;
 using ZerOSMobile;
 
 namespace ZerOSMobile.Items

@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using ZerOSMobile.Comms.Protocol;
+using static ZerOSMobile.Comms.Protocol;
 
 namespace ZerOSMobile.Items
 {

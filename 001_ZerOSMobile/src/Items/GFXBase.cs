@@ -1,5 +1,5 @@
 using System;
-using ZerOSMobile.Comms.Protocol;
+using static ZerOSMobile.Comms.Protocol;
 using ZerOSMobile.Comms;
 
 namespace ZerOSMobile.Items
@@ -569,7 +569,7 @@ namespace ZerOSMobile.Items
 		}
 
 
-		public GFXOutputText (uint id, byte color, ushort x1, ushort y1, ushort x2, ushort y2, ushort sx, ushort sy, String s) : base(GFXPacketType.F2SPFGFX_OPERATION_OUTPUTTEXT_BITMAP)
+		public GFXOutputText (uint id, byte color, ushort x1, ushort y1, ushort x2, ushort y2, ushort sx, ushort sy, String s) : base(GFXPacketType.F2SPFGFX_OPERATION_OUTPUTTEXTBYFONTID)
 		{
 			mFontID = id;
 			mColor = color;
@@ -628,7 +628,7 @@ namespace ZerOSMobile.Items
 			get { return mDestinationHeight; }
 		}
 
-		public GFXOutputBitmapByID (uint id, ushort startX, ushort startY, ushort destX, ushort destY, uint destWidth, uint destHeight) : base(GFXPacketType.F2SPFGFX_OPERATION_OUTPUTBITMAP_BITMAPIMAGE)
+		public GFXOutputBitmapByID (uint id, ushort startX, ushort startY, ushort destX, ushort destY, uint destWidth, uint destHeight) : base(GFXPacketType.F2SPFGFX_OPERATION_OUTPUTBITMAPBYID)
 		{
 			mID = id;
 			mStartOffsetX = startX;
@@ -682,7 +682,7 @@ namespace ZerOSMobile.Items
 			get { return mClippedToRectHeight; }
 		}
 
-		public GFXOutputScaledBitmapByID (uint id, short drawPositionX, short drawPositionY, short drawPositionWidth, short drawPositionHeight, ushort clippedToRectX, ushort clippedToRectY, ushort clippedToRectWidth, ushort clippedToRectHeight) : base(GFXPacketType.F2SPFGFX_OPERATION_OUTPUTSCALEDBITMAP_BITMAPIMAGE)
+		public GFXOutputScaledBitmapByID (uint id, short drawPositionX, short drawPositionY, short drawPositionWidth, short drawPositionHeight, ushort clippedToRectX, ushort clippedToRectY, ushort clippedToRectWidth, ushort clippedToRectHeight) : base(GFXPacketType.F2SPFGFX_OPERATION_OUTPUTSCALEDBITMAPBYID)
 		{
 			mID = id;
 			mDrawPositionX = drawPositionX;
