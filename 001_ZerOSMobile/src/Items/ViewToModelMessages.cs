@@ -26,6 +26,13 @@ namespace ZerOSMobile.Items
         public BaseMessageType MessageType { get { return mType; } set { mType = value; } }
     }
 
+    public enum MultiTouchType : byte
+    {
+        MultiTouchTouchDown,
+        MultiTouchTouchUpdate,
+        MultiTouchTouchUpCompleted
+    }
+
     public class MultiTouchOccurance : ViewToModelMessageBase
     {
         ushort mFinger;

@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using ZerOSMobile.Comms;
 using ZerOSMobile.Interface;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZerOSMobile.Droid.Comms.TCP_Android))]
+
 namespace ZerOSMobile.Droid.Comms
 {
     /// <summary>

@@ -1,5 +1,7 @@
 using ZerOSMobile.Interface;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZerOSMobile.Droid.Dependencies.AppVersionProvider))]
+
 namespace ZerOSMobile.Droid.Dependencies
 {
     public class AppVersionProvider : IAppVersionProvider

@@ -6,6 +6,8 @@ using static System.Environment;
 using ZerOSMobile.Interface;
 using ZerOSMobile.Items;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ZerOSMobile.Droid.Dependencies.SaveAndLoadDesks))]
+
 namespace ZerOSMobile.Droid.Dependencies
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using Android.Graphics;
-using Java.Lang;
 using Java.Nio;
 using System.Runtime.InteropServices;
 

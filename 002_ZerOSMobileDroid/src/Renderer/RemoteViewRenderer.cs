@@ -9,6 +9,8 @@ using ZerOSMobile.Items;
 using System.ComponentModel;
 using Xamarin.Essentials;
 
+[assembly: ExportRenderer(typeof(RemoteView), typeof(RemoteViewRenderer))]
+
 namespace ZerOSMobile.Droid.Renderer
 {
     public class RemoteViewRenderer : ViewRenderer<RemoteView, RemoteView_Android>
@@ -54,40 +56,34 @@ namespace ZerOSMobile.Droid.Renderer
                     {
                         switch (gfxBase.GFXType)
                         {
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXWaitForGFX:
-                                break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXMultiPackets:
-                                break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXTMPacket:
-                                break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXFillRect:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_FILLRECTANGLE:
                                 mView.FillRectangle((GFXFillRectangle)id);
                                 break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXFillRectRGB:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_FILLRECTANGLERGB:
                                 mView.FillRectangle((GFXFillRectangleRGB)id);
                                 break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXDrawLine:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_DRAWLINE:
                                 mView.DrawLine((GFXDrawLine)id);
                                 break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXDrawPixel:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_SETPIXEL:
                                 mView.SetPixel((GFXSetPixel)id);
                                 break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXOutputText:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTTEXT:
                                 mView.OutputText((GFXOutputTextBuiltInFont)id);
                                 break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXOutputTextByFontID:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTTEXTBYFONTID:
                                 mView.OutputTextByFontID((GFXOutputText)id);
                                 break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXEnd:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_ENDPAINT:
                                 mView.GFXEndPaint();
                                 break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXOutputBitmapByID:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTBITMAPBYID:
                                 mView.OutputBitmapByID((GFXOutputBitmapByID)id);
                                 break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXOutputScalledBitmapByID:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTSCALEDBITMAPBYID:
                                 mView.OutputBitmapByID((GFXOutputScaledBitmapByID)id);
                                 break;
-                            case ZerOSMobile.Comms.Protocol.GFXPacketType.GFXSetPaletteEntry:
+                            case ZerOSMobile.Comms.Protocol.GFXPacketType.F2SPFGFX_OPERATION_SETPALETTEENTRY:
                                 mView.SetPaletteEntry((GFXSetPaletteEntry)id);
                                 break;
                         }//Switch

@@ -5,17 +5,13 @@ using Android.Views;
 using ZerOSMobile.Droid.Renderer;
 using ZerOSMobile.Views;
 using Xamarin.Forms.Platform.Android;
-using Xamarin.Forms;
 using ZerOSMobile.Items;
 using Xamarin.Essentials;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Linq;
 using ZerOSMobile.Droid.Items;
-using Android.Util;
 using SkiaSharp;
-using SkiaSharp.Views.Android;
-using Android.Runtime;
 using System.Threading.Tasks;
 
 namespace ZerOSMobile.Droid.Renderer
