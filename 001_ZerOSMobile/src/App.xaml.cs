@@ -103,6 +103,7 @@ namespace ZerOSMobile
                     Capability = caps,
                     ManuallyAdded = false,
                     ListenPort = port,
+                    LastTickCount = Environment.TickCount,
                 });
             }
             else

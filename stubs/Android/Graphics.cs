@@ -134,11 +134,13 @@ namespace Android.Graphics
 
         public Paint()
         {
+            mFont.Edging = SKFontEdging.Alias;
         }
 
         public Paint(PaintFlags flags)
         {
             mPaint.IsAntialias = (flags & PaintFlags.AntiAlias) != 0;
+            mFont.Edging = mPaint.IsAntialias ? SKFontEdging.Antialias : SKFontEdging.Alias;
             mPaint.IsDither = (flags & PaintFlags.Dither) != 0;
         }
 

@@ -27,10 +27,12 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Creates, starts and resumes a new instance of the MainLauncher activity.
+        /// Creates, starts and resumes a new instance of the MainLauncher activity. The app's
+        /// personal folder is made first, as Android makes it when the app is installed.
         /// </summary>
         public static void Start()
         {
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             Type type = typeof(Launcher).Assembly.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Looper.MainLooper.Send(_ =>
             {

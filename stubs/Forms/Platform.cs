@@ -192,6 +192,7 @@ namespace Xamarin.Forms.Platform.Android
                 mFront.SendDisappearing();
             }
             mFront = front;
+            front.IsPlatformEnabled = true;
             Console.WriteLine(front.Title);
 
             foreach (VisualElement element in Descendants(front).OfType<VisualElement>())
