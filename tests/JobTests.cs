@@ -82,9 +82,10 @@ namespace ZerOSMobile.Tests
 
                 // A minute without an announcement, then the next expiry pass; the desk heard just
                 // now and a manually added one stay.
-                OnMain(() => { DeskAt(stale.IP).LastTickCount = Environment.TickCount - 61000; });
                 fresh.Announce("Front Of House");
+                WaitFor(() => DeskAt(fresh.IP) != null);
                 OnMain(() => App.DeskCollection.Add(new Desk { IP = "127.0.1.3", ManuallyAdded = true }));
+                OnMain(() => { DeskAt(stale.IP).LastTickCount = Environment.TickCount - 61000; });
                 WaitFor(() => DeskAt(stale.IP) == null, 12000);
                 Assert.NotNull(DeskAt(fresh.IP));
                 Assert.NotNull(DeskAt("127.0.1.3"));
