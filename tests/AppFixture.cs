@@ -43,7 +43,7 @@ namespace ZerOSMobile.Tests
         protected AppTests(AppFixture fixture)
         {
             mFixture = fixture;
-            OnMain(() => PopToRoot());
+            OnMain(() => Navigation.PopToRootAsync());
             mFixture.Alerts.Clear();
         }
 
@@ -52,11 +52,6 @@ namespace ZerOSMobile.Tests
         protected static MainPage MainPage => (MainPage)Navigation.RootPage;
         protected static ListView DeskList => MainPage.FindByName<ListView>("DeskList");
         protected static Page Front => Navigation.CurrentPage;
-
-        private static void PopToRoot()
-        {
-            Navigation.PopToRootAsync();
-        }
 
         /// <summary>
         /// Runs on the app's main thread, as a tap would, and waits for it.

@@ -15,7 +15,7 @@ namespace ZerOSMobile.Tests
     /// </summary>
     public sealed class FakeDesk : IDisposable
     {
-        public const uint Connected = 1, ConnectFailed = 2, PasswordInvalid = 3;
+        public const uint Connected = 1, PasswordInvalid = 3;
 
         private readonly TcpListener mListener;
         private readonly List<(string Type, byte[] Raw)> mReceived = new List<(string, byte[])>();

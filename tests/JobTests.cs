@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Input;
@@ -142,7 +141,6 @@ namespace ZerOSMobile.Tests
             {
                 discovered.Announce("Balcony");
                 WaitFor(() => DeskAt(discovered.IP) != null);
-                OnMain(() => MainPage.FindByName<ListView>("DeskList"));
                 var manual = new Desk { IP = "127.0.3.2", ManuallyAdded = true };
                 OnMain(() => App.DeskCollection.Add(manual));
 

@@ -57,19 +57,16 @@ namespace Android.Views
             {
                 return;
             }
-            lock (typeof(View))
+            if (mScreen == null)
             {
-                if (mScreen == null)
-                {
-                    mScreen = Bitmap.CreateBitmap(Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels, Bitmap.Config.Argb8888);
-                }
-                using (var canvas = new Canvas(mScreen))
-                {
-                    canvas.mCanvas.Translate(mLeft, mTop);
-                    Draw(canvas);
-                }
-                mScreen.SavePng(ScreenFile);
+                mScreen = Bitmap.CreateBitmap(Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels, Bitmap.Config.Argb8888);
             }
+            using (var canvas = new Canvas(mScreen))
+            {
+                canvas.mCanvas.Translate(mLeft, mTop);
+                Draw(canvas);
+            }
+            mScreen.SavePng(ScreenFile);
         }
     }
 
