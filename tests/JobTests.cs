@@ -258,14 +258,27 @@ namespace ZerOSMobile.Tests
                 Assert.Equal(new uint[] { 280, 499 }, new[] { At(conn, 20), At(conn, 24) });
                 RemoteView_Android view = RemoteScreen();
 
-                OnMain(() => view.OnTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 200, 300, 0)));
-                OnMain(() => view.OnTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 200, 300, 0)));
+                // The desk's screen red, its bottom-right quarter green: that quarter fills the phone's.
+                desk.SendGfx(9,
+                    (23, U16(0).Concat(U16(0)).Concat(U16(279)).Concat(U16(498)).Concat(new byte[] { 255, 0, 0 }).ToArray()),
+                    (23, U16(140).Concat(U16(250)).Concat(U16(279)).Concat(U16(498)).Concat(new byte[] { 0, 255, 0 }).ToArray()),
+                    (3, new byte[0]));
+                Assert.Equal(9, desk.Next("DGCp")[20]);
+                using (SKBitmap screen = OnMain(() => SKBitmap.Decode(Android.Views.View.ScreenFile)))
+                {
+                    Assert.Equal(SKColors.Red, screen.GetPixel(340, 620));
+                    Assert.Equal(SKColors.Lime, screen.GetPixel(380, 660));
+                    Assert.Equal(SKColors.Lime, screen.GetPixel(719, 1279));
+                }
+
+                OnMain(() => view.OnTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 360, 640, 0)));
+                OnMain(() => view.OnTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 360, 640, 0)));
                 foreach (MultiTouchType type in new[] { MultiTouchType.MultiTouchTouchDown, MultiTouchType.MultiTouchTouchUpCompleted })
                 {
                     byte[] touch = desk.Next("DMtc");
                     Assert.Equal((byte)type, touch[20]);
                     Assert.Equal(0, BitConverter.ToUInt16(touch, 21));
-                    Assert.Equal(new uint[] { 43, 64 }, new[] { At(touch, 23), At(touch, 27) });
+                    Assert.Equal(new uint[] { 140, 249 }, new[] { At(touch, 23), At(touch, 27) });
                 }
 
                 // Turned to landscape: the page is laid out anew at the turned size.

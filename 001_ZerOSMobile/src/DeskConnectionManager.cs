@@ -24,6 +24,8 @@ namespace ZerOSMobile
             #endregion
 
             private float mResolutionFactor;
+            // The factor last set from outside: the page's device units to the unscaled size.
+            private float mRequestedResolutionFactor;
             private ISocket mSocket;
             private Desk mCurrentDesk;
             private uint mPingCount;
@@ -40,7 +42,7 @@ namespace ZerOSMobile
             public float ResolutionScaleFactor {
                 get { return mResolutionFactor; }
                 // PropertyChanged is raised on every set, even when the value is unchanged.
-                set { mResolutionFactor = value; OnPropertyChanged("ResolutionScaleFactor"); }
+                set { mResolutionFactor = mRequestedResolutionFactor = value; OnPropertyChanged("ResolutionScaleFactor"); }
             }
 
             public Desk CurrentDesk
@@ -272,8 +274,10 @@ namespace ZerOSMobile
             /// <summary>
             /// Clamps the longer side of the size sent to the desk to 499 when capability bit 0 is
             /// clear, and keeps the aspect ratio. It rewrites the mInitialDeviceIndependent fields
-            /// in place, so callers must load them with unscaled sizes first. ResolutionScaleFactor
-            /// changes only when scaling happens; otherwise it keeps its previous value.
+            /// in place, so callers must load them with unscaled sizes first. When scaling happens,
+            /// ResolutionScaleFactor becomes the factor last set from outside times the clamp ratio,
+            /// so it maps the page's device units onto the size sent, and scaling the same sizes
+            /// again on a reconnect gives the same factor; otherwise it keeps its previous value.
             /// </summary>
             private void ScaleDimensionsIfNotHighResSupported()
             {
@@ -302,7 +306,8 @@ namespace ZerOSMobile
                             mInitialDeviceIndependentHeight = (uint)maxAllowedDI;
                             mInitialDeviceIndependentWidth = (uint)(aspectConversion * (float)mInitialDeviceIndependentWidth);
                         }
-                        ResolutionScaleFactor = aspectConversion;
+                        mResolutionFactor = mRequestedResolutionFactor * aspectConversion;
+                        OnPropertyChanged("ResolutionScaleFactor");
                     }
                 }
             }
