@@ -79,7 +79,7 @@ namespace Android.OS
     /// <summary>
     /// The main (UI) thread: one loop that runs what is posted to it, in order. It is the thread's
     /// SynchronizationContext, so awaits begun on it come back to it. An exception that escapes a
-    /// posted action is printed and the loop goes on.
+    /// posted action ends the program, as it ends the app on Android.
     /// </summary>
     public sealed class Looper : SynchronizationContext
     {
@@ -101,14 +101,7 @@ namespace Android.OS
             SetSynchronizationContext(this);
             foreach (Action action in mQueue.GetConsumingEnumerable())
             {
-                try
-                {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    Console.Error.WriteLine(e);
-                }
+                action();
             }
         }
 

@@ -211,9 +211,13 @@ namespace Android.Graphics
             return result;
         }
 
+        /// <summary>
+        /// Null for data in no image format, as BitmapFactory gives.
+        /// </summary>
         internal static Bitmap Decode(byte[] data, int offset, int length)
         {
-            using (var decoded = SKBitmap.Decode(new ReadOnlySpan<byte>(data, offset, length)))
+            using (var codec = SKCodec.Create(new System.IO.MemoryStream(data, offset, length)))
+            using (var decoded = codec == null ? null : SKBitmap.Decode(codec))
             {
                 return decoded == null ? null : new Bitmap(decoded.Copy(SKColorType.Rgba8888));
             }
