@@ -112,6 +112,9 @@ namespace ZerOSMobile.Tests
                 OnMain(() => { Box(2).Text = "300"; Box(3).Text = "2"; });
                 Assert.Equal("255", OnMain(() => Box(2).Text));
                 Assert.False(OnMain(Shown));
+                // An emptied box leaves the address incomplete.
+                OnMain(() => { Box(2).Text = ""; Box(4).Text = "1"; });
+                Assert.False(OnMain(Shown));
                 OnMain(() => { Box(2).Text = "0"; Box(4).Text = "1"; });
                 Assert.True(OnMain(Shown));
 
@@ -310,9 +313,12 @@ namespace ZerOSMobile.Tests
                 using (new UdpClient(8810))
                 {
                 }
-                Assert.Contains("<IP>127.0.7.1</IP>", File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "desk_list4.xml")));
+                string list = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "desk_list4.xml");
+                Assert.Contains("<IP>127.0.7.1</IP>", File.ReadAllText(list));
 
-                Launcher.Return();
+                // The reconnect is seen through before leaving again, so no handshake is left
+                // half done.
+                Connecting(() => Launcher.Return());
                 desk.Next("DIRq");
                 byte[] conn = desk.Next("Conn");
                 Assert.Equal(new uint[] { 650, 1155 }, new[] { At(conn, 20), At(conn, 24) });
@@ -323,7 +329,14 @@ namespace ZerOSMobile.Tests
                 Desk saved = DeskAt(desk.IP);
                 Assert.Equal("Desk On Loopback", saved.Name);
                 Assert.True(saved.ManuallyAdded);
-                OnMain(() => App.DeskCollection.Remove(saved));
+
+                // A saved list that cannot be read: the app starts all the same, without it.
+                Launcher.Leave();
+                File.Delete(list);
+                Directory.CreateDirectory(list);
+                Launcher.Start();
+                Assert.Null(DeskAt(desk.IP));
+                Directory.Delete(list);
             }
         }
 
@@ -375,7 +388,7 @@ namespace ZerOSMobile.Tests
                 var channels = (ChannelsAndGroupsData)received[0];
                 Assert.Equal("Wchn", channels.CookieType);
                 channels.CreateFromPacket();
-                Assert.Equal(new[] { (1u, "Vo\0", (byte)2), (2u, "Gt\0", (byte)1) }, channels.Data.Select(d => (d.Number, d.Name, d.Flags)));
+                Assert.Equal(new[] { (1u, "Vo", (byte)2), (2u, "Gt", (byte)1) }, channels.Data.Select(d => (d.Number, d.Name, d.Flags)).ToArray());
                 var selected = (SelectedChannelsGroups)received[1];
                 Assert.Equal("WHLC", selected.CookieType);
                 Assert.Equal(new uint[] { 2 }, selected.Items);

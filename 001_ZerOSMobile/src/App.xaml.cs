@@ -144,23 +144,22 @@ namespace ZerOSMobile
             DeskConnectionMgr.ReapplySocketEventHandlers(false);      // App active
             ReapplyUDPSocketEventHandlers(false);
 
-            try
+            // Loaded desks are added on the main thread, the same thread the expiry timer uses
+            // on this collection.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
-                // Loaded desks are added on the main thread, the same thread the expiry timer uses
-                // on this collection.
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                try
                 {
                     var deskList = mSaveDesks.Load();
                     foreach (var desk in deskList)
                     {
                         mDeskCollection.Add(desk);
                     }
-
-                });
-            }
-            catch (System.Exception)
-            {
-            }
+                }
+                catch (System.Exception)
+                {
+                }
+            });
         }
 
         protected override void OnSleep()

@@ -18,8 +18,10 @@ namespace ZerOSMobile
         {
             const string allowedChars = @"1234567890";
 
+            // An emptied box leaves the address incomplete.
             if (e.NewTextValue == null || e.NewTextValue.Length == 0)
             {
+                ConnectButton.IsVisible = false;
                 return;
             }
 
@@ -81,7 +83,7 @@ namespace ZerOSMobile
         private bool ValidIPEntered(out string IP)
         {
             IP = "";
-            if (Entry1.Text == null || Entry2.Text == null || Entry3.Text == null || Entry4.Text == null)
+            if (String.IsNullOrEmpty(Entry1.Text) || String.IsNullOrEmpty(Entry2.Text) || String.IsNullOrEmpty(Entry3.Text) || String.IsNullOrEmpty(Entry4.Text))
             {
                 return false;
             }

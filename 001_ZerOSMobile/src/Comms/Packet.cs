@@ -149,9 +149,6 @@ namespace ZerOSMobile.Comms
                 // With fewer than 12 bytes buffered this index throws, and the catch returns
                 // false, meaning the header is still incomplete.
                 uint PacketSize = NetworkToHostOrderUInt32(mBuffStore, 8);
-                // Added before the completeness check, so a packet still waiting for data is
-                // counted again on each call.
-                mBytesReceived += PacketSize;
 
                 // A size of zero is rejected because removing zero bytes would leave the same
                 // header to be read forever.
@@ -159,6 +156,7 @@ namespace ZerOSMobile.Comms
                 {
                     mPacketsProcessed++;
                     mPacketsProcessedInThisStreamRead++;
+                    mBytesReceived += PacketSize;
                     byte[] NewPacket = new byte[PacketSize];
                     mBuffStore.CopyTo(0, NewPacket, 0, (int)PacketSize);
                     mBuffStore.RemoveRange(0, (int)PacketSize);

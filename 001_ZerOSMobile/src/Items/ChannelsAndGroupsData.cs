@@ -158,14 +158,14 @@ namespace ZerOSMobile.Items
                 // list header starts from, so 16 is added to reach the absolute position.
                 long boffset = 16L + PacketManager.NetworkToHostOrderUInt32(mPacket.RawData, offset + 4);
                 Char c;
-                // Characters are appended up to and including the first zero byte, so a terminated
-                // name keeps its trailing '\0'; an offset past the end gives an empty name.
+                // Characters are appended up to the first zero byte, which is left out; an offset
+                // past the end gives an empty name.
                 while (boffset < data.Length)
                 {
                     c = (Char)data[boffset++];
-                    name += c;
                     if (c == '\0')
                         break;
+                    name += c;
                 }
                 mData.Add(new ChannelsAndGroupsData.ItemData(PacketManager.NetworkToHostOrderUInt32(mPacket.RawData, offset), name, mPacket.RawData[offset + 8]));
                 // A zero item size would re-read the same record forever, so only the first item

@@ -76,7 +76,7 @@ namespace ZerOSMobile.Items
         public String IP
         {
             get { return this.mIP; }
-            set { this.mIP = value; }
+            set { this.mIP = value; this.OnPropertyChanged("NameText"); }
         }
 
         public String PasswordText

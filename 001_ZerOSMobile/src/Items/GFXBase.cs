@@ -402,7 +402,7 @@ namespace ZerOSMobile.Items
 				throw new ArgumentException ("Font size does not match packet data");
 			}
 
-			mFontData = new byte[(int)mSize];
+			mFontData = new byte[(int)mSize - ptr];
 			Array.Copy (packet.RawData, ptr, mFontData, 0, (int)Size-ptr);
 		}
 
