@@ -132,10 +132,17 @@ namespace ZerOSMobile.Tests
 
         public void Send(string type, params byte[][] payload)
         {
-            byte[] packet = Packet(type, payload);
+            Write(Packet(type, payload));
+        }
+
+        /// <summary>
+        /// Writes the bytes at once, so packets joined in them reach the app in one read.
+        /// </summary>
+        public void Write(byte[] bytes)
+        {
             lock (mReceived)
             {
-                mStream.Write(packet, 0, packet.Length);
+                mStream.Write(bytes, 0, bytes.Length);
             }
         }
 

@@ -11,6 +11,7 @@ using SkiaSharp;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ZerOSMobile.Droid.Renderer;
+using ZerOSMobile.Interface;
 using ZerOSMobile.Items;
 using ZerOSMobile.Views;
 using Xunit;
@@ -174,11 +175,16 @@ namespace ZerOSMobile.Tests
                     yellow.Erase(SKColors.Yellow);
                     png = SKImage.FromBitmap(yellow).Encode(SKEncodedImageFormat.Png, 100).ToArray();
                 }
-                // ImgU images are built off the main thread; the next upload waits until the view holds it.
-                desk.Send("ImgU", U32(0), U32(6), U32(12), U32(2), U32(2), U32(0), Enumerable.Repeat(new byte[] { 255, 0, 255 }, 4).SelectMany(p => p).ToArray());
+                // ImgU images are built off the main thread, here the same one twice at once; the next
+                // upload waits until the view holds it.
+                byte[] magenta = Enumerable.Repeat(new byte[] { 255, 0, 255 }, 100 * 100).SelectMany(p => p).ToArray();
+                byte[] upload = Packet("ImgU", U32(0), U32(6), U32((uint)magenta.Length), U32(100), U32(100), U32(0), magenta);
+                desk.Write(upload.Concat(upload).ToArray());
                 WaitFor(() => ((IDictionary)Field(view, "mBitmapDict")).Contains(6u));
                 desk.Send("BmpU", U32(0), U32(5), U32((uint)png.Length), U32(0), png);
                 desk.Send("ImgC", U32(0), U32(8), U32(0), U32(16), U32(16), U32(0));
+                // Bytes that decode to no image leave id 99 missing.
+                desk.Send("BmpU", U32(0), U32(99), U32(4), U32(0), new byte[] { 1, 2, 3, 4 });
                 byte[] font = new byte[3 + 256 + 256 + 512 + 1];
                 font[0] = 2; font[1] = 2; font[2] = 2;
                 font[3 + 'A'] = 2; font[3 + 256 + 'A'] = 1; font[font.Length - 1] = 0xF0;
@@ -220,6 +226,11 @@ namespace ZerOSMobile.Tests
                 Assert.Equal(0xFF0000FF, Pixel(401, 101));
                 Assert.Equal(0xFF000000, Pixel(600, 600));
                 Assert.True(File.Exists(Android.Views.View.ScreenFile));
+
+                // The desk closes the connection: the app's socket goes down.
+                ISocket socket = DependencyService.Get<ISocket>();
+                desk.Dispose();
+                WaitFor(() => !socket.IsConnected());
             }
         }
 

@@ -154,6 +154,11 @@ namespace ZerOSMobile.Droid.Comms
                                 pm.AddFromStream(buffer);
                             }                            
                         }
+                        else if (mConnection.Client.Poll(0, SelectMode.SelectRead) && mConnection.Available == 0)
+                        {
+                            // Readable with nothing to read: the desk has closed the connection.
+                            break;
+                        }
                         else
                         {
                             // Yields for about a millisecond between polls so the loop does not

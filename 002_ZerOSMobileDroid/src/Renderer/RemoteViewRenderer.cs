@@ -25,6 +25,7 @@ namespace ZerOSMobile.Droid.Renderer
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
+            mRemoteView.PropertyChanged -= MRemoteView_PropertyChanged;
             mRemoteView.GFXCommand = null;
             mView?.CleanUp();
             mView = null;
@@ -33,18 +34,19 @@ namespace ZerOSMobile.Droid.Renderer
         protected override void OnElementChanged(ElementChangedEventArgs<RemoteView> e)
         {
             base.OnElementChanged(e);
-            if (Control == null)
-            {
-                mRemoteView = e.NewElement;
-                mView = new RemoteView_Android(Context, mRemoteView);
-                SetNativeControl(mView);
-            }
             if (e.OldElement != null)
             {
                 mRemoteView.PropertyChanged -= MRemoteView_PropertyChanged;
                 mRemoteView.GFXCommand = null;
                 mView?.CleanUp();
                 mView = null;
+            }
+            // A reused renderer gets a new native view for its new element.
+            if (mView == null && e.NewElement != null)
+            {
+                mRemoteView = e.NewElement;
+                mView = new RemoteView_Android(Context, mRemoteView);
+                SetNativeControl(mView);
             }
             if (e.NewElement != null)
             {

@@ -113,6 +113,9 @@ namespace ZerOSMobile.Droid.Renderer
                 mRemoteFontDict.Clear();
             if (mPaletteEntry != null)
                 mPaletteEntry.Clear();
+            foreach (Bitmap bitmap in mBitmapDict.Values)
+                bitmap.Recycle();
+            mBitmapDict.Clear();
             mBackBufferCanvas = null;
             mBackBufferBitmap = null;
         }
@@ -225,6 +228,8 @@ namespace ZerOSMobile.Droid.Renderer
                 mBitmapDict.Remove(bitmap.ID);
 
             Bitmap finalBitmap = BitmapFactory.DecodeByteArray(bitmap.ImageData, 0, (int)bitmap.Size);
+            if (finalBitmap == null)
+                return;
 
             if ((bitmap.Flags & 1u) != 0u)
             {
@@ -233,16 +238,21 @@ namespace ZerOSMobile.Droid.Renderer
             mBitmapDict.Add(bitmap.ID, finalBitmap);
         }
 
+        /// <summary>
+        /// The pixels are built off the main thread; the dictionary, which drawing reads, changes
+        /// only on it, after the await.
+        /// </summary>
         public async void UploadImageBitmap(ZerOSMobile.Items.GFXUploadImage image)
         {
-            await Task.Run(delegate { this.CreateRawRGBImage(image); });
+            Bitmap finalBitmap = await Task.Run(delegate { return this.CreateRawRGBImage(image); });
+            if (mBitmapDict.ContainsKey(image.ID))
+                mBitmapDict.Remove(image.ID);
+            if (finalBitmap != null)
+                mBitmapDict.Add(image.ID, finalBitmap);
         }
 
-        private void CreateRawRGBImage(ZerOSMobile.Items.GFXUploadImage gfxUpload)
+        private Bitmap CreateRawRGBImage(ZerOSMobile.Items.GFXUploadImage gfxUpload)
         {
-            if (mBitmapDict.ContainsKey(gfxUpload.ID))
-                mBitmapDict.Remove(gfxUpload.ID);
-
             bool transparent = gfxUpload.Transparent;
 
             byte[] d_array = gfxUpload.ImageData;
@@ -250,11 +260,11 @@ namespace ZerOSMobile.Droid.Renderer
             long imageWidth = (long)gfxUpload.Width;
             long imageHeight = (long)gfxUpload.Height;
             if (imageWidth <= 0 || imageHeight <= 0 || imageWidth > int.MaxValue || imageHeight > int.MaxValue)
-                return;
+                return null;
             long pixelCount = imageWidth * imageHeight;
             int bytesPerPixel = transparent ? 4 : 3;
             if (pixelCount > int.MaxValue || d_array == null || d_array.LongLength < pixelCount * bytesPerPixel)
-                return;
+                return null;
 
             int[] pixels = new int[pixelCount];
 
@@ -277,7 +287,7 @@ namespace ZerOSMobile.Droid.Renderer
                 }
             }
             Android.Graphics.Bitmap finalBitmap = Bitmap.CreateBitmap(pixels, (int)gfxUpload.Width, (int)gfxUpload.Height, Bitmap.Config.Argb8888);
-            mBitmapDict.Add(gfxUpload.ID, finalBitmap);
+            return finalBitmap;
         }
 
         //Imagestypes
