@@ -1,5 +1,5 @@
 // Stand-in for Android.Graphics (Mono.Android) on a machine without Android: the members that
-// 002_ZerOSMobileDroid calls, drawing for real through SkiaSharp. A Bitmap keeps Android's
+// ZerOSMobile.Droid calls, drawing for real through SkiaSharp. A Bitmap keeps Android's
 // ARGB_8888 memory order (R, G, B, A per pixel, premultiplied).
 using System;
 using System.Linq;
