@@ -54,7 +54,7 @@ namespace ZerOSMobile.Droid.Renderer
                 mRemoteView.GFXCommand = new Command(delegate (object id)
                 {
                     GFXBase gfxBase = (GFXBase)id;
-                    if (gfxBase.CookieType == "DGfx")
+                    if (gfxBase.CookieType == ZerOSMobile.Comms.Protocol.GFXType)
                     {
                         switch (gfxBase.GFXType)
                         {
@@ -94,16 +94,16 @@ namespace ZerOSMobile.Droid.Renderer
                     {
                         switch (gfxBase.CookieType)
                         {
-                            case "FntU":
+                            case ZerOSMobile.Comms.Protocol.FontUploadType:
                                 mView.UploadFont((GFXFontUpload)id);
                                 break;
-                            case "BmpU":
+                            case ZerOSMobile.Comms.Protocol.NETWORKREMOTE_UPLOADIMAGEBMP_MESSAGETYPE:
                                 mView.UploadImageBitmap((GFXUploadImageBitmap)id);
                                 break;
-                            case "ImgU":
+                            case ZerOSMobile.Comms.Protocol.NETWORKREMOTE_UPLOADIMAGE_MESSAGETYPE:
                                 mView.UploadImageBitmap((GFXUploadImage)id);
                                 break;
-                            case "ImgC":
+                            case ZerOSMobile.Comms.Protocol.NETWORKREMOTE_CREATEIMAGE_MESSAGETYPE:
                                 mView.CreateImageType((GFXImageCreateType)id);
                                 break;
                         }

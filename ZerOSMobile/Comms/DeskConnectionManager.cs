@@ -115,16 +115,16 @@ namespace ZerOSMobile
                         case ViewToModelMessageBase.BaseMessageType.Channel_RemDim:
                             // The same four cookies come back from the desk and are routed to
                             // SelectedChannelsGroups in ProcessIncoming.
-                            SendHighlightRemDim((ChannelGroupRemDimHighlightCommand)id, "WRDC");
+                            SendHighlightRemDim((ChannelGroupRemDimHighlightCommand)id, Protocol.NETWORKREMOTE_REMDIMCHANNELS);
                             break;
                         case ViewToModelMessageBase.BaseMessageType.Channel_Highlight:
-                            SendHighlightRemDim((ChannelGroupRemDimHighlightCommand)id, "WHLC");
+                            SendHighlightRemDim((ChannelGroupRemDimHighlightCommand)id, Protocol.NETWORKREMOTE_HIGHLIGHTCHANNELS);
                             break;
                         case ViewToModelMessageBase.BaseMessageType.Group_RemDim:
-                            SendHighlightRemDim((ChannelGroupRemDimHighlightCommand)id, "WRDG");
+                            SendHighlightRemDim((ChannelGroupRemDimHighlightCommand)id, Protocol.NETWORKREMOTE_REMDIMGROUPS);
                             break;
                         case ViewToModelMessageBase.BaseMessageType.Group_Highlight:
-                            SendHighlightRemDim((ChannelGroupRemDimHighlightCommand)id, "WHLG");
+                            SendHighlightRemDim((ChannelGroupRemDimHighlightCommand)id, Protocol.NETWORKREMOTE_HIGHLIGHTGROUPS);
                             break;
                         case ViewToModelMessageBase.BaseMessageType.Request_GroupChannelData:
                             SendRequestChannelAndGroupDataMessage();
@@ -438,7 +438,7 @@ namespace ZerOSMobile
                     {
                         switch (nextPacket.TypeString)
                         {
-                            case "CRsp":
+                            case Protocol.ConsoleResponse:
                                 {
                                     //get connection status
                                     Protocol.ConsoleResponseCode connectCode = (Protocol.ConsoleResponseCode)(int)PacketManager.NetworkToHostOrderUInt32(nextPacket.RawData, 20);
@@ -482,7 +482,7 @@ namespace ZerOSMobile
                                     }
                                 }
                                 break;
-                            case "Wchn":
+                            case Protocol.NETWORKREMOTE_CHANNELS:
                                 {
                                     if (GFXCommand != null)
                                     {
@@ -491,7 +491,7 @@ namespace ZerOSMobile
                                     }
                                 }
                                 break;
-                            case "Wgrp":
+                            case Protocol.NETWORKREMOTE_GROUPS:
                                 {
                                     if (GFXCommand != null)
                                     {
@@ -499,10 +499,10 @@ namespace ZerOSMobile
                                     }
                                 }
                                 break;
-                            case "WRDC":
-                            case "WHLC":
-                            case "WRDG":
-                            case "WHLG":
+                            case Protocol.NETWORKREMOTE_REMDIMCHANNELS:
+                            case Protocol.NETWORKREMOTE_HIGHLIGHTCHANNELS:
+                            case Protocol.NETWORKREMOTE_REMDIMGROUPS:
+                            case Protocol.NETWORKREMOTE_HIGHLIGHTGROUPS:
                                 {
                                     if (GFXCommand != null)
                                     {
@@ -512,7 +512,7 @@ namespace ZerOSMobile
                                     }
                                 }
                                 break;
-                            case "DIRs":
+                            case Protocol.NETWORKREMOTE_REQUESTDESKINFORESPONSE_MESSAGETYPE:
                                 {
                                     // The caps reply carries the capability word at byte 18 and a
                                     // zero-terminated name from byte 22. Each byte becomes one
@@ -540,12 +540,12 @@ namespace ZerOSMobile
                                     InitiateDeskConnection();
                                 }
                                 break;
-                            case "DPng":
+                            case Protocol.NETWORKREMOTE_DISPLAYPING_MESSAGETYPE:
                                 // The count is pre-incremented, so the first reply after
                                 // StartDeskConnection carries 1.
                                 SendPingResponse(++mPingCount);
                                 break;
-                            case "BmpU":
+                            case Protocol.NETWORKREMOTE_UPLOADIMAGEBMP_MESSAGETYPE:
                                 {
                                     if (GFXCommand != null)
                                     {
@@ -553,7 +553,7 @@ namespace ZerOSMobile
                                     }
                                 }
                                 break;
-                            case "ImgU":
+                            case Protocol.NETWORKREMOTE_UPLOADIMAGE_MESSAGETYPE:
                                 {
                                     if (GFXCommand != null)
                                     {
@@ -561,7 +561,7 @@ namespace ZerOSMobile
                                     }
                                 }
                                 break;
-                            case "ImgC":
+                            case Protocol.NETWORKREMOTE_CREATEIMAGE_MESSAGETYPE:
                                 {
                                     //send createImage packet, the Type will determine whether the image is downsampled.
                                     if (GFXCommand != null)
@@ -570,7 +570,7 @@ namespace ZerOSMobile
                                     }
                                 }
                                 break;
-                            case "FntU":
+                            case Protocol.FontUploadType:
                                 {
                                     if (GFXCommand != null)
                                     {
@@ -578,7 +578,7 @@ namespace ZerOSMobile
                                     }
                                 }
                                 break;
-                            case "DGfx":
+                            case Protocol.GFXType:
                                 {
                                     // Drawing packets that arrive before CRsp reports Connected,
                                     // or after a disconnected state is set, are dropped and never
@@ -803,7 +803,7 @@ namespace ZerOSMobile
             {
                 List<byte> msg = new List<byte>();
                 msg.AddRange(PacketManager.HostToNetworkOrder((uint)0));//initialize the packet length, we fix it later.
-                SendPacket(msg, "WSAC");
+                SendPacket(msg, Protocol.RequestChannelGroupData);
             }
 
             public void SendMultiTouch(ushort finger, uint xPos, uint yPos, byte type)
@@ -816,7 +816,7 @@ namespace ZerOSMobile
                 msg.AddRange(PacketManager.HostToNetworkOrder(finger));
                 msg.AddRange(PacketManager.HostToNetworkOrder(xPos));
                 msg.AddRange(PacketManager.HostToNetworkOrder(yPos));
-                SendPacket(msg, "DMtc");
+                SendPacket(msg, Protocol.DisplayMultiTouch);
             }
 
             public void SendDisplayResized(uint widthInPixels, uint heightInPixels)
@@ -838,7 +838,7 @@ namespace ZerOSMobile
                 msg.AddRange(PacketManager.HostToNetworkOrder((uint)0));//initialize the packet length, we fix it later.
                 msg.AddRange(PacketManager.HostToNetworkOrder(mInitialDeviceIndependentWidth));
                 msg.AddRange(PacketManager.HostToNetworkOrder(mInitialDeviceIndependentHeight));
-                SendPacket(msg, "DRSz");
+                SendPacket(msg, Protocol.DisplayResized);
             }
 
             private void SendDeskCapsRequest()
@@ -847,7 +847,7 @@ namespace ZerOSMobile
                 msg.AddRange(PacketManager.HostToNetworkOrder((uint)0));//initialize the packet length, we fix it later.
                 if (mSocket != null)
                 {
-                    SendPacket(msg, "DIRq");
+                    SendPacket(msg, Protocol.RequestDeskInfo);
                 }
             }
 
@@ -859,7 +859,7 @@ namespace ZerOSMobile
                 msg.Add(PacketID);
                 if (mSocket != null)
                 {
-                    SendPacket(msg, "DGCp");
+                    SendPacket(msg, Protocol.GFXCompleteType);
                 }
             }
 
@@ -870,7 +870,7 @@ namespace ZerOSMobile
                 msg.AddRange(PacketManager.HostToNetworkOrder(pingCount));
                 if (mSocket != null)
                 {
-                    SendPacket(msg, "DPng");
+                    SendPacket(msg, Protocol.NETWORKREMOTE_DISPLAYPING_MESSAGETYPE);
                 }
             }
 
@@ -881,7 +881,7 @@ namespace ZerOSMobile
                 msg.AddRange(PacketManager.HostToNetworkOrder(id));
                 if (mSocket != null)
                 {
-                    SendPacket(msg, "FntM");
+                    SendPacket(msg, Protocol.NETWORKREMOTE_MISSINGFONT_MESSAGETYPE);
                 }
             }
 
@@ -892,7 +892,7 @@ namespace ZerOSMobile
                 msg.AddRange(PacketManager.HostToNetworkOrder(id));
                 if (mSocket != null)
                 {
-                    SendPacket(msg, "ImgM");
+                    SendPacket(msg, Protocol.NETWORKREMOTE_MISSINGIMAGE_MESSAGETYPE);
                 }
             }
 
@@ -936,14 +936,14 @@ namespace ZerOSMobile
                 // The only caller passes zero for both dpi values.
                 msg.AddRange(PacketManager.HostToNetworkOrder(xdpi));
                 msg.AddRange(PacketManager.HostToNetworkOrder(ydpi));
-                SendPacket(msg, "Conn");
+                SendPacket(msg, Protocol.ConnectDisplay);
             }
             private void SendPacket(List<byte> MessagePayload, string MessageCookie)
             {
                 try
                 {
                     List<byte> theRawMessage = new List<byte>();
-                    theRawMessage.AddRange(System.Text.Encoding.UTF8.GetBytes("Z88R"));
+                    theRawMessage.AddRange(System.Text.Encoding.UTF8.GetBytes(Protocol.CookieType));
                     theRawMessage.AddRange(PacketManager.HostToNetworkOrder(Protocol.PROTOCOL_VERSION));
                     // The length field is the payload size plus 16 header bytes, so a payload
                     // holding only the zero placeholder, as for WSAC or DIRq, declares 20. Cookies

@@ -41,7 +41,7 @@ namespace ZerOSMobile.Items
         public Packet RawPacket { get { return mPacket; } }
 
         public ChannelsAndGroupsData(bool channels, Packet packet)
-            : base(channels ? "Wchn" : "Wgrp")
+            : base(channels ? Protocol.NETWORKREMOTE_CHANNELS : Protocol.NETWORKREMOTE_GROUPS)
         {
             mPacket = packet;
         }

@@ -34,7 +34,7 @@ namespace ZerOSMobile.Items
 		// --------------------------------------------------
 		public GFXBase (GFXPacketType gfxType)
 		{
-			mCookieType = "DGfx";
+			mCookieType = Protocol.GFXType;
 			this.mGFXType = gfxType;
 		}
 
@@ -89,7 +89,7 @@ namespace ZerOSMobile.Items
 		}
 
 		// --------------------------------------------------
-		public GFXImageCreateType (Packet packet) : base("ImgC")
+		public GFXImageCreateType (Packet packet) : base(NETWORKREMOTE_CREATEIMAGE_MESSAGETYPE)
 		{
 			mPacket = packet;
 		}
@@ -129,7 +129,7 @@ namespace ZerOSMobile.Items
 		}
 
 		// --------------------------------------------------
-		public GFXUploadImageBitmap (Packet p) : base("BmpU")
+		public GFXUploadImageBitmap (Packet p) : base(NETWORKREMOTE_UPLOADIMAGEBMP_MESSAGETYPE)
 		{
 			mPacket = p;
 		}
@@ -192,7 +192,7 @@ namespace ZerOSMobile.Items
 		}
 
 		// --------------------------------------------------
-		public GFXUploadImage (Packet p) : base("ImgU")
+		public GFXUploadImage (Packet p) : base(NETWORKREMOTE_UPLOADIMAGE_MESSAGETYPE)
 		{
 			mPacket = p;
 		}
@@ -366,7 +366,7 @@ namespace ZerOSMobile.Items
 
 		// --------------------------------------------------
 
-		public GFXFontUpload (Packet packet) : base("FntU")
+		public GFXFontUpload (Packet packet) : base(FontUploadType)
 		{
 			int ptr = 16;
 
