@@ -103,7 +103,7 @@ namespace ZerOSMobile
                 d.Name = name;
                 d.IP = ip;
                 // A manually added desk gets the fixed port 8811, since no discovery supplies one.
-                d.ListenPort = 8811;
+                d.ListenPort = (uint)PORT;
                 d.TheTrackingBackupStatus = TrackingBackupStatus.Unknown;
                 // Marks the desk as deletable by the user; discovered desks never get a Delete
                 // action.

@@ -6,6 +6,7 @@ using ZerOSMobile.Droid.Renderer;
 using ZerOSMobile.Views;
 using Xamarin.Forms.Platform.Android;
 using ZerOSMobile.Items;
+using static ZerOSMobile.Comms.Protocol;
 using Xamarin.Essentials;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
@@ -231,7 +232,7 @@ namespace ZerOSMobile.Droid.Renderer
             if (finalBitmap == null)
                 return;
 
-            if ((bitmap.Flags & 1u) != 0u)
+            if ((bitmap.Flags & (uint)UploadImageBMPFlags.NETWORKREMOTE_UPLOADIMAGEBMP_FLAGS_IMAGEHASTRANSPARENCY) != 0u)
             {
                 finalBitmap = MakeBitmapTransparent(finalBitmap, new Android.Graphics.Color(255, 0, 255, 255).ToArgb());
             }
@@ -401,52 +402,52 @@ namespace ZerOSMobile.Droid.Renderer
 
             switch (text.FontID)
             {
-                case 6:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_PGOTH6:
                     p.SetTypeface(mPGothic);
                     p.TextSize = 8;
                     break;
 
-                case 7:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_PGOTH7:
                     p.SetTypeface(mPGothic);
                     p.TextSize = 9;
                     break;
 
-                case 0:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_PGOTH8:
                     p.SetTypeface(mPGothic);
                     p.TextSize = 10;
                     break;
 
-                case 1:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_PGOTH9:
                     p.SetTypeface(mPGothic);
                     p.TextSize = 11;
                     break;
 
-                case 2:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_PGOTH10:
                     p.SetTypeface(mPGothic);
                     p.TextSize = 12;
                     break;
 
-                case 8:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_NPGOTH6:
                     p.SetTypeface(mNPGothic);
                     p.TextSize = 8;
                     break;
 
-                case 9:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_NPGOTH7:
                     p.SetTypeface(mNPGothic);
                     p.TextSize = 9;
                     break;
 
-                case 3:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_NPGOTH8:
                     p.SetTypeface(mNPGothic);
                     p.TextSize = 10;
                     break;
 
-                case 4:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_NPGOTH9:
                     p.SetTypeface(mNPGothic);
                     p.TextSize = 11;
                     break;
 
-                case 5:
+                case (uint)BuiltInFontID.F2SPFGFX_FONTID_NPGOTH10:
                     p.SetTypeface(mNPGothic);
                     p.TextSize = 12;
                     break;

@@ -282,7 +282,7 @@ namespace ZerOSMobile
             private void ScaleDimensionsIfNotHighResSupported()
             {
                 //medium resolution bitmap support
-                if ((mCurrentDesk.Capability & 1u) == 0)
+                if ((mCurrentDesk.Capability & (uint)Protocol.DeskCapabilityFlags.NETWORKREMOTE_DESKCAPABILITYFLAGS_SUPPORTSHIRES) == 0)
                 {
                     float maxAllowedDI = 499.0f;
                     if (mInitialDeviceIndependentWidth >= maxAllowedDI ||
@@ -448,7 +448,7 @@ namespace ZerOSMobile
                                             {
                                                 mStatus = iRSiteDataManager_Status.iRSiteDataManager_Status_Connected;
                                                 //if this is a phone and we are a remote, request channel and group data
-                                                if (Device.Idiom == Xamarin.Forms.TargetIdiom.Phone && ((App)Xamarin.Forms.Application.Current).IsRemote && (mCurrentDesk.Capability & 4u) != 0)
+                                                if (Device.Idiom == Xamarin.Forms.TargetIdiom.Phone && ((App)Xamarin.Forms.Application.Current).IsRemote && (mCurrentDesk.Capability & (uint)Protocol.DeskCapabilityFlags.NETWORKREMOTE_DESKCAPABILITYFLAGS_SUPPORTSWATCHINTERFACE) != 0)
                                                 {
                                                     SendRequestChannelAndGroupDataMessage();
                                                 }
@@ -610,15 +610,15 @@ namespace ZerOSMobile
                 // are big-endian.
                 while ((gfxCommand = gfxPacket.CurrentOperation()) > 0)
                 {
-                    switch (gfxCommand)
+                    switch ((Protocol.GFXPacketType)gfxCommand)
                     {
-                        case 2://start paint
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_STARTPAINT://start paint
                             if (GFXCommand != null)
                             {
                                 GFXCommand.Execute(new GFXStartPaint());
                             }
                             break;
-                        case 3://finish paint
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_ENDPAINT://finish paint
                             {
                                 if (GFXCommand != null)
                                 {
@@ -626,7 +626,7 @@ namespace ZerOSMobile
                                 }
                             }
                             break;
-                        case 18://fill rectangle
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_FILLRECTANGLE://fill rectangle
                             {
                                 if (GFXCommand != null)
                                 {
@@ -639,7 +639,7 @@ namespace ZerOSMobile
                                 }
                             }
                             break;
-                        case 23://fill rectangle rgb
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_FILLRECTANGLERGB://fill rectangle rgb
                             {
                                 if (GFXCommand != null)
                                 {
@@ -653,7 +653,7 @@ namespace ZerOSMobile
                                 }
                             }
                             break;
-                        case 22://output bitmap
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTBITMAPBYID://output bitmap
                             {
                                 if (GFXCommand != null)
                                 {
@@ -668,7 +668,7 @@ namespace ZerOSMobile
                                 }
                             }
                             break;
-                        case 25://output scaled bitmap
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTSCALEDBITMAPBYID://output scaled bitmap
                             {
                                 if (GFXCommand != null)
                                 {
@@ -685,7 +685,7 @@ namespace ZerOSMobile
                                 }
                             }
                             break;
-                        case 19://output text with built in font
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTTEXT://output text with built in font
                             {
                                 string currentString = "";
                                 byte nextApostrophe;
@@ -722,7 +722,7 @@ namespace ZerOSMobile
                                 }
                             }
                             break;
-                        case 24://output text
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTTEXTBYFONTID://output text
                             {
                                 string currentString = "";
                                 byte nextApostrophe;
@@ -757,7 +757,7 @@ namespace ZerOSMobile
                                 }
                             }
                             break;
-                        case 1://set palette entry
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_SETPALETTEENTRY://set palette entry
                             {
                                 if (GFXCommand != null && GFXCommand != null)
                                 {
@@ -770,7 +770,7 @@ namespace ZerOSMobile
                                 }
                             }
                             break;
-                        case 16://set pixel
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_SETPIXEL://set pixel
                             {
                                 if (GFXCommand != null)
                                 {
@@ -780,7 +780,7 @@ namespace ZerOSMobile
                                 }
                             }
                             break;
-                        case 17://draw line
+                        case Protocol.GFXPacketType.F2SPFGFX_OPERATION_DRAWLINE://draw line
                             {
                                 if (GFXCommand != null)
                                 {
@@ -918,11 +918,11 @@ namespace ZerOSMobile
                 uint flags = 0;
                 if (((App)Xamarin.Forms.Application.Current).IsRemote)
                 {
-                    flags = 8u;//remote
+                    flags = (uint)Protocol.ConnectDisplayFlags.NETWORKREMOTE_CONNECTDISPLAY_FLAGS_ISRIGGERSREMOTE;//remote
                 }
                 else
                 {
-                    flags = 16u;//show stream
+                    flags = (uint)Protocol.ConnectDisplayFlags.NETWORKREMOTE_CONNECTDISPLAY_FLAGS_ISREMOTEMONITOR;//show stream
                 }
                 // Remote gives 8 | 7 = 15 and show stream gives 16 | 7 = 23. Exactly one of the
                 // bits 8 and 16 is set.

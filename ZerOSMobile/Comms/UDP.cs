@@ -110,7 +110,7 @@ namespace ZerOSMobile.Comms
                     Port,
                     ip,
                     DeskName,
-                    PasswordCaps == 1,
+                    PasswordCaps == (byte)Protocol.DeskPasswordCaps.Required,
                     Caps,
                     SerialNumber,
                     Status
