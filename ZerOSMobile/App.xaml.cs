@@ -40,15 +40,12 @@ namespace ZerOSMobile
 
             mConnectionMgr = new DeskConnectionManager();
 
+            MainPage = new NavigationPage(new MainPage())
             {
-                var nav = new NavigationPage(new MainPage())
-                            {  
-                               BackgroundColor = Color.FromRgb(120, 120, 120),
-                               BarBackgroundColor = Color.FromRgb(120, 120, 120),
-                               BarTextColor = Color.White,
-                            };
-                MainPage = nav; 
-            }
+                BackgroundColor = Color.FromRgb(120, 120, 120),
+                BarBackgroundColor = Color.FromRgb(120, 120, 120),
+                BarTextColor = Color.White,
+            };
 
             mUDP = DependencyService.Get<ZerOSMobile.Interface.IUDP>();
             mSaveDesks = DependencyService.Get<ZerOSMobile.Interface.ISaveAndLoadDesks>();

@@ -211,7 +211,7 @@ namespace ZerOSMobile.Droid.Comms
 
         public bool IsConnected()
         {
-            return mConnection != null && mConnection.Connected ? true : false;
+            return mConnection != null && mConnection.Connected;
         }
 
         /// <summary>

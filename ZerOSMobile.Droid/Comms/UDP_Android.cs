@@ -26,14 +26,10 @@ namespace ZerOSMobile.Droid.Comms
             try
             {
                 byte[] received_bytes = new byte[1500];
-                IPAddress hostAddress;
-                IPAddress.TryParse(IPAddress.Any.ToString(), out hostAddress);
 
                 // Binding the fixed port throws if another socket holds it; the catch below only
                 // logs, so discovery then stops silently.
                 mUdpclient = new UdpClient(8810);
-
-                IPEndPoint endpoint = new System.Net.IPEndPoint(hostAddress, 8810);
 
                 Canceller = new CancellationTokenSource();
 

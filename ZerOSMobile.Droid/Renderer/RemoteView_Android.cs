@@ -185,14 +185,14 @@ namespace ZerOSMobile.Droid.Renderer
                 return;
             mReusePaint.SetStyle(Paint.Style.Fill);
             mReusePaint.Color = mPaletteEntry[r.ColorIndex];
-            mBackBufferCanvas.DrawRect(new Rect((int)r.X1, (int)r.Y1, r.X2 + 1, r.Y2 + 1), mReusePaint);
+            mBackBufferCanvas.DrawRect(new Rect(r.X1, r.Y1, r.X2 + 1, r.Y2 + 1), mReusePaint);
         }
 
         public void FillRectangle(GFXFillRectangleRGB r)
         {
             mReusePaint.SetStyle(Paint.Style.Fill);
             mReusePaint.Color = Android.Graphics.Color.Argb(255, r.R, r.G, r.B);
-            mBackBufferCanvas.DrawRect(new Rect((int)r.X1, (int)r.Y1, r.X2 + 1, r.Y2 + 1), mReusePaint);
+            mBackBufferCanvas.DrawRect(new Rect(r.X1, r.Y1, r.X2 + 1, r.Y2 + 1), mReusePaint);
         }
 
         //Fonts, Bitmaps
@@ -258,8 +258,8 @@ namespace ZerOSMobile.Droid.Renderer
 
             byte[] d_array = gfxUpload.ImageData;
 
-            long imageWidth = (long)gfxUpload.Width;
-            long imageHeight = (long)gfxUpload.Height;
+            long imageWidth = gfxUpload.Width;
+            long imageHeight = gfxUpload.Height;
             if (imageWidth <= 0 || imageHeight <= 0 || imageWidth > int.MaxValue || imageHeight > int.MaxValue)
                 return null;
             long pixelCount = imageWidth * imageHeight;
@@ -287,8 +287,7 @@ namespace ZerOSMobile.Droid.Renderer
                     }
                 }
             }
-            Android.Graphics.Bitmap finalBitmap = Bitmap.CreateBitmap(pixels, (int)gfxUpload.Width, (int)gfxUpload.Height, Bitmap.Config.Argb8888);
-            return finalBitmap;
+            return Bitmap.CreateBitmap(pixels, (int)gfxUpload.Width, (int)gfxUpload.Height, Bitmap.Config.Argb8888);
         }
 
         //Imagestypes
@@ -309,13 +308,13 @@ namespace ZerOSMobile.Droid.Renderer
             int[] pixels = new int[width * height];
             uint rgbColor;
             double value;
-            double x_division = ((double)6) / ((double)width - 1);
+            double x_division = 6.0 / ((double)width - 1);
             for (int yp = 0; yp < height; yp++)
             {
-                value = ((double)(height - 1) - (double)yp) / ((double)(height - 1));
+                value = ((double)(height - 1) - yp) / ((double)(height - 1));
                 for (int xp = 0; xp < width; xp++)
                 {
-                    rgbColor = ColorPickerHelper.HSVtoRGBD((double)xp * x_division, value, 1.0);
+                    rgbColor = ColorPickerHelper.HSVtoRGBD(xp * x_division, value, 1.0);
                     pixels[(yp * width) + xp] = Android.Graphics.Color.Rgb((int)((rgbColor >> 16) & 255), (int)((rgbColor >> 8) & 255), (int)(rgbColor & 255));
                 }
             }
@@ -336,8 +335,8 @@ namespace ZerOSMobile.Droid.Renderer
             if (mBitmapDict.ContainsKey(bm.ID))
             {
                 Bitmap theBitmap = mBitmapDict[bm.ID];
-                Rect sourceRect = new Rect((int)bm.StartOffsetX, (int)bm.StartOffsetY, theBitmap.Width, theBitmap.Height);
-                Rect destRect = new Rect((int)bm.DestinationX, (int)bm.DestinationY,
+                Rect sourceRect = new Rect(bm.StartOffsetX, bm.StartOffsetY, theBitmap.Width, theBitmap.Height);
+                Rect destRect = new Rect(bm.DestinationX, bm.DestinationY,
                                          (int)(bm.DestinationX + bm.DestinationWidth), (int)(bm.DestinationY + bm.DestinationHeight));
                 mBackBufferCanvas.DrawBitmap(theBitmap, sourceRect, destRect, null);
             }
@@ -354,10 +353,10 @@ namespace ZerOSMobile.Droid.Renderer
             if (mBitmapDict.ContainsKey(bm.ID))
             {
                 Bitmap theBitmap = mBitmapDict[bm.ID];
-                Rect destRect = new Rect((int)bm.DrawPositionX, (int)bm.DrawPositionY,
-                                         (int)(bm.DrawPositionX + bm.DrawPositionWidth), (int)(bm.DrawPositionY + bm.DrawPositionHeight));
-                Rect clipRect = new Rect((int)bm.ClippedToRectX, (int)bm.ClippedToRectY,
-                                         (int)(bm.ClippedToRectX + (int)bm.ClippedToRectWidth), (int)(bm.ClippedToRectY + (int)bm.ClippedToRectHeight));
+                Rect destRect = new Rect(bm.DrawPositionX, bm.DrawPositionY,
+                                         bm.DrawPositionX + bm.DrawPositionWidth, bm.DrawPositionY + bm.DrawPositionHeight);
+                Rect clipRect = new Rect(bm.ClippedToRectX, bm.ClippedToRectY,
+                                         bm.ClippedToRectX + bm.ClippedToRectWidth, bm.ClippedToRectY + bm.ClippedToRectHeight);
                 mBackBufferCanvas.Save();
                 mBackBufferCanvas.ClipRect(clipRect);
                 mBackBufferCanvas.DrawBitmap(theBitmap, null, destRect, mReusePaint);
@@ -489,10 +488,10 @@ namespace ZerOSMobile.Droid.Renderer
                     {
                         if (c < 256)
                         {
-                            Bitmap theChar = theFont.Images[(int)c];
+                            Bitmap theChar = theFont.Images[c];
                             if (theChar != null)
                             {
-                                mBackBufferCanvas.DrawBitmap(theFont.Images[(int)c], sx, sy, p);
+                                mBackBufferCanvas.DrawBitmap(theFont.Images[c], sx, sy, p);
                                 sx += theFont.CharWidths[c];
                             }
                         }

@@ -293,18 +293,18 @@ namespace ZerOSMobile
                         // side of exactly 499 still enters this block and gives a factor of 1.0.
                         if (mInitialDeviceIndependentWidth > mInitialDeviceIndependentHeight)
                         {
-                            aspectConversion = maxAllowedDI / (float)mInitialDeviceIndependentWidth;
+                            aspectConversion = maxAllowedDI / mInitialDeviceIndependentWidth;
                             mInitialDeviceIndependentWidth = (uint)maxAllowedDI;
                             // Float to uint casts truncate. A 1024 x 768 display becomes 499 x
                             // 374, because the factor is 499 / 1024 ≈ 0.4873 and 0.4873 × 768 ≈
                             // 374.25.
-                            mInitialDeviceIndependentHeight = (uint)(aspectConversion * (float)mInitialDeviceIndependentHeight);
+                            mInitialDeviceIndependentHeight = (uint)(aspectConversion * mInitialDeviceIndependentHeight);
                         }
                         else
                         {
-                            aspectConversion = maxAllowedDI / (float)mInitialDeviceIndependentHeight;
+                            aspectConversion = maxAllowedDI / mInitialDeviceIndependentHeight;
                             mInitialDeviceIndependentHeight = (uint)maxAllowedDI;
-                            mInitialDeviceIndependentWidth = (uint)(aspectConversion * (float)mInitialDeviceIndependentWidth);
+                            mInitialDeviceIndependentWidth = (uint)(aspectConversion * mInitialDeviceIndependentWidth);
                         }
                         mResolutionFactor = mRequestedResolutionFactor * aspectConversion;
                         OnPropertyChanged("ResolutionScaleFactor");
@@ -441,7 +441,7 @@ namespace ZerOSMobile
                             case Protocol.ConsoleResponse:
                                 {
                                     //get connection status
-                                    Protocol.ConsoleResponseCode connectCode = (Protocol.ConsoleResponseCode)(int)PacketManager.NetworkToHostOrderUInt32(nextPacket.RawData, 20);
+                                    Protocol.ConsoleResponseCode connectCode = (Protocol.ConsoleResponseCode)PacketManager.NetworkToHostOrderUInt32(nextPacket.RawData, 20);
                                     switch (connectCode)
                                     {
                                         case Protocol.ConsoleResponseCode.Connected:
@@ -603,7 +603,7 @@ namespace ZerOSMobile
             /// <param name="gfxPacket"></param>
             private void ProcessGFXPacket(Packet_GFX gfxPacket)
             {
-                int gfxCommand = (int)gfxPacket.RawData[25];
+                int gfxCommand = gfxPacket.RawData[25];
                 // Zero or less from CurrentOperation ends the packet. Codes not listed fall
                 // through the switch and the loop still advances, so an unknown operation does not
                 // stop the rest. Operation fields start two bytes past CurrentOperationIndex and
@@ -710,8 +710,8 @@ namespace ZerOSMobile
                                 }
                                 if (GFXCommand != null)
                                 {
-                                    GFXCommand.Execute(new GFXOutputTextBuiltInFont((uint)gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 2],
-                                        (byte)gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 3],
+                                    GFXCommand.Execute(new GFXOutputTextBuiltInFont(gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 2],
+                                        gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 3],
                                         PacketManager.NetworkToHostOrderUInt16(gfxPacket.RawData, gfxPacket.CurrentOperationIndex + 4),
                                         PacketManager.NetworkToHostOrderUInt16(gfxPacket.RawData, gfxPacket.CurrentOperationIndex + 6),
                                         PacketManager.NetworkToHostOrderUInt16(gfxPacket.RawData, gfxPacket.CurrentOperationIndex + 8),
@@ -759,7 +759,7 @@ namespace ZerOSMobile
                             break;
                         case Protocol.GFXPacketType.F2SPFGFX_OPERATION_SETPALETTEENTRY://set palette entry
                             {
-                                if (GFXCommand != null && GFXCommand != null)
+                                if (GFXCommand != null)
                                 {
                                     // Index and each colour channel are single bytes, so there are
                                     // at most 256 entries of 8-bit colour.

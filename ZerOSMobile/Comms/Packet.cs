@@ -188,7 +188,7 @@ namespace ZerOSMobile.Comms
 
         public static ushort NetworkToHostOrderUInt16(byte[] Bytes, int offset)
         {
-            return (ushort)(Bytes[offset] | ((ushort)Bytes[offset + 1] << 8));
+            return (ushort)(Bytes[offset] | (Bytes[offset + 1] << 8));
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace ZerOSMobile.Items
         {
             // Packs to 0x00RRGGBB; e.g. (255,128,0) gives 0xFF8000. Inputs above 255 are masked,
             // not clamped.
-            return (UInt32)(((R & 0xFF) << 16) | ((G & 0xFF) << 8) | (B & 0xFF));
+            return ((R & 0xFF) << 16) | ((G & 0xFF) << 8) | (B & 0xFF);
         }
 
         public static UInt32 makergbfromfloat(double r, double g, double b)
@@ -45,7 +45,7 @@ namespace ZerOSMobile.Items
             // h is in sextants 0 to 6; i is its whole part and f the fraction, e.g. h 2.5 gives i
             // 2, f 0.5.
             int i = (int)(h / 1000.0 * 1000.0);
-            double f = h - (double)i;
+            double f = h - i;
 
             // On even sextants the ramp runs downward, so f is mirrored.
             if ((i & 1) == 0)
