@@ -115,10 +115,10 @@ namespace ZerOSMobile
         {
             // A FormattedString is used to keep the structure parallel with AddSubSection, even
             // though it holds a single span.
-            var x = new FormattedString();
+            var formattedText = new FormattedString();
             // Colour is set on the span, not the label. Span colour is what shows for this run,
             // white against the page's dark background.
-            x.Spans.Add(new Span()
+            formattedText.Spans.Add(new Span()
             {
                 Text = s,
                 ForegroundColor = Color.White,
@@ -129,7 +129,7 @@ namespace ZerOSMobile
             // 15-unit margin, like subsection labels do.
             Label label = new Label()
             {
-                 FormattedText = x
+                 FormattedText = formattedText
             };
             ContentStack.Children.Add(label);
         }
@@ -142,11 +142,11 @@ namespace ZerOSMobile
         {
             // Both spans share one FormattedString, and span order is render order, so the heading
             // must be added first.
-            var x = new FormattedString();
+            var formattedText = new FormattedString();
             // The bold run is the heading, such as "1.1 Documentation.". Headings do not end in a
             // space; some end in a full stop, and "5.3 Notices" and "5.7 Heirs, Successors, and
             // Assigns" do not.
-            x.Spans.Add(new Span()
+            formattedText.Spans.Add(new Span()
             {
                 Text = headerText,
                 ForegroundColor = Color.White,
@@ -157,7 +157,7 @@ namespace ZerOSMobile
             // Documentation." and "\"Documentation\" means…" render as "1.1 Documentation.
             // \"Documentation\" means…". Without it the two runs would join with no gap. An empty
             // bodyText still leaves a trailing space after the heading.
-            x.Spans.Add(new Span()
+            formattedText.Spans.Add(new Span()
             {
                 Text = " "+bodyText,
                 ForegroundColor = Color.White,
@@ -168,7 +168,7 @@ namespace ZerOSMobile
             // continuations at the stack's left edge.
             Label label = new Label()
             {
-                FormattedText = x
+                FormattedText = formattedText
             };
             ContentStack.Children.Add(label);
         }

@@ -688,8 +688,8 @@ namespace ZerOSMobile
                         case Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTTEXT://output text with built in font
                             {
                                 string currentString = "";
-                                byte nextApostrophe;
-                                int apostropheIndex = 0;
+                                byte nextCharacter;
+                                int characterIndex = 0;
                                 bool continueLoop = true;
                                 while (continueLoop)
                                 {
@@ -698,14 +698,14 @@ namespace ZerOSMobile
                                     // zero byte inside the packet. Each byte maps to one char, so
                                     // values above 127 become Latin-1 characters, not UTF-8
                                     // sequences.
-                                    nextApostrophe = gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 4 + 12 + apostropheIndex++];
-                                    if (nextApostrophe == 0)
+                                    nextCharacter = gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 4 + 12 + characterIndex++];
+                                    if (nextCharacter == 0)
                                     {
                                         continueLoop = false;
                                     }
                                     else
                                     {
-                                        currentString = currentString + (char)nextApostrophe;
+                                        currentString = currentString + (char)nextCharacter;
                                     }
                                 }
                                 if (GFXCommand != null)
@@ -725,22 +725,22 @@ namespace ZerOSMobile
                         case Protocol.GFXPacketType.F2SPFGFX_OPERATION_OUTPUTTEXTBYFONTID://output text
                             {
                                 string currentString = "";
-                                byte nextApostrophe;
-                                int apostropheIndex = 0;
+                                byte nextCharacter;
+                                int characterIndex = 0;
                                 bool continueLoop = true;
                                 while (continueLoop)
                                 {
                                     // Here the six uint16 fields start at the odd offset 7, so the
                                     // last one ends at index + 19, where the text begins. The text
                                     // is read the same zero-terminated, single-byte way as above.
-                                    nextApostrophe = gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 4 + 15 + apostropheIndex++];
-                                    if (nextApostrophe == 0)
+                                    nextCharacter = gfxPacket.RawData[gfxPacket.CurrentOperationIndex + 4 + 15 + characterIndex++];
+                                    if (nextCharacter == 0)
                                     {
                                         continueLoop = false;
                                     }
                                     else
                                     {
-                                        currentString = currentString + (char)nextApostrophe;
+                                        currentString = currentString + (char)nextCharacter;
                                     }
                                 }
                                 if (GFXCommand != null)
