@@ -55,8 +55,8 @@ namespace ZerOSMobile.Droid.Items
 
     public class CustomFont
     {
-        Android.Graphics.Bitmap[] mImages = new Android.Graphics.Bitmap[256];
-        byte[] mCharwidths = new byte[256];
+        Android.Graphics.Bitmap[] mImages = new Android.Graphics.Bitmap[ZerOSMobile.Items.GFXFontUpload.GFX_FONT_TOTALCHARS];
+        byte[] mCharwidths = new byte[ZerOSMobile.Items.GFXFontUpload.GFX_FONT_TOTALCHARS];
 
         public int SpaceWidth
         {
@@ -117,7 +117,7 @@ namespace ZerOSMobile.Droid.Items
             SpaceWidth = gfxFont.Spacewidth;
             Height = gfxFont.Charheight;
             bool imagesCreated = true;
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < ZerOSMobile.Items.GFXFontUpload.GFX_FONT_TOTALCHARS; i++)
             {
                 if (mImages[i] != null)
                 {

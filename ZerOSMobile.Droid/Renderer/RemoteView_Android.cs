@@ -486,7 +486,7 @@ namespace ZerOSMobile.Droid.Renderer
                     }
                     else
                     {
-                        if (c < 256)
+                        if (c < GFXFontUpload.GFX_FONT_TOTALCHARS)
                         {
                             Bitmap theChar = theFont.Images[c];
                             if (theChar != null)
