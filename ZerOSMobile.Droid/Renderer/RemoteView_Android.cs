@@ -491,7 +491,7 @@ namespace ZerOSMobile.Droid.Renderer
                             Bitmap theChar = theFont.Images[c];
                             if (theChar != null)
                             {
-                                mBackBufferCanvas.DrawBitmap(theFont.Images[c], sx, sy, p);
+                                mBackBufferCanvas.DrawBitmap(theChar, sx, sy, p);
                                 sx += theFont.CharWidths[c];
                             }
                         }
